@@ -1,0 +1,27 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace MimeTec.Applications.VPad.Utilities
+{
+    /// <summary>
+    /// Uses the Microsoft Guid factory to provide unique given ID's
+    /// </summary>
+    internal static class IDGenerator
+    {
+        internal static Guid GenerateBlankId()
+        {
+            //initalize our 38 character empty uid
+            Guid blankGuid = new Guid();
+            return blankGuid;
+        }
+
+        /// <summary>
+        /// Calls the Microsoft Guid system and uses the result to assign the given ID
+        /// </summary>
+        internal static Guid GenerateId()
+        {
+            Guid guID = Guid.NewGuid();
+            return guID;
+        }
+    }
+}
