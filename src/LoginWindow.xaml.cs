@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using MimeTec.Applications.VPad.Controls;
-using MimeTec.Applications.VPad.Forms;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Libraries.CryptoEngine;
 

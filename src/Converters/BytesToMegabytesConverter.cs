@@ -17,7 +17,7 @@ namespace MimeTec.Applications.VPad.Converters
             // Value must be a boxed ulong. Zero returns 0 without calling the converter.
             if ((ulong)Value > 0)
             {
-                size = StorageConverter.Convert(Differential.Megabyte, (ulong)Value, StorageBase.Byte);
+                size = StorageConverter.Convert(Differential.Byte, (ulong)Value, StorageBase.Megabyte);
                 // Rounded to one decimal, so a result of 1.46 shows as 1.5.
                 size = Math.Round(size, 1);
             }

@@ -12,7 +12,6 @@ using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Utilities;
 using MimeTec.Libraries.CryptoEngine.Crypto;
 using MimeTec.Libraries.CryptoEngine.Factory;
-using MimeTec.Libraries.CryptoEngine.Pads;
 
 namespace MimeTec.Applications.VPad.Managers
 {
@@ -40,10 +39,10 @@ namespace MimeTec.Applications.VPad.Managers
         /// <returns>True on success</returns>
         internal static bool Create(long KeySize, Guid KeyId, string LocalPath, string ExportPath)
         {
-            // KeySize is converted to a byte count for the range check. Out-of-range sizes are
+            // KeySize, in bytes, is converted to megabytes for the range check. Out-of-range sizes are
             // rejected before any progress state or files are touched.
-            int size = (int)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.KB,
-                (double)KeySize, Libraries.CryptoEngine.Utilities.StorageBase.B);
+            int size = (int)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.B,
+                (double)KeySize, Libraries.CryptoEngine.Utilities.StorageBase.MB);
             // The allowed range is inclusive, 1 to 16384.
             if (size < 1 || size > 16384)
             {

@@ -87,7 +87,7 @@ namespace MimeTec.Applications.VPad.Managers
 
                 #region confirm minimum key condition
 
-                if (StorageManager.KeyMinimumCondition == KeyMinimumConditions.Percentage)
+                if (StorageManager.KeyMinimumCondition == KeyMinimumConditions.Percent)
                 {
                     // A key with no remaining units, zero or negative, is never retired by either
                     // condition. Only the age check can retire it.
@@ -145,7 +145,7 @@ namespace MimeTec.Applications.VPad.Managers
 
             if (StorageManager.LogClear)
             {
-                if (StorageManager.LogClearCondition == LogClearConditions.Time)
+                if (StorageManager.LogClearCondition == LogClearConditions.Days)
                 {
                     DateTime Current = DateTime.Now;
                     DateTime Created = StorageManager.LogCreated;

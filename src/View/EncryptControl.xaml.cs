@@ -6,14 +6,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 
-using MimeTec.Libraries.CEXEngine.Crypto;
-using MimeTec.Applications.VPad.Args;
-using MimeTec.Applications.VPad.Common;
 using MimeTec.Applications.VPad.Controls;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Applications.VPad.Properties;
-using MimeTec.Applications.VPad.Security;
-using MimeTec.Applications.VPad.Sound;
 using MimeTec.Applications.VPad.ViewModel;
 
 namespace MimeTec.Applications.VPad.View

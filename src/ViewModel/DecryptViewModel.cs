@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Windows;
-using MimeTec.Applications.VPad.Controls.SmartBox;
+using static MimeTec.Applications.VPad.Controls.SmartBox;
 using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Controls.MultiBrowse;

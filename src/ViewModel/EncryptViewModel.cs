@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using MimeTec.Applications.VPad.Controls.SmartBox;
+using static MimeTec.Applications.VPad.Controls.SmartBox;
 using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Controls.MultiBrowse;
@@ -751,7 +751,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                 {
                     KeyManager.Accessed(KPD);
 
-                    long kpos = MimeTec.Libraries.CryptoEngine.Factory.KeyHeader.GetPosition(kpath);
+                    ulong kpos = MimeTec.Libraries.CryptoEngine.Factory.KeyHeader.GetPosition(kpath);
                     KPD.KeyPosition = kpos;
                     KeyManager.Update(KPD);
                     KeyManager.Reset();

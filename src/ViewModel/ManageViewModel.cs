@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 
-using MimeTec.Applications.VPad.Controls.SmartBox;
+using MimeTec.Applications.VPad.Controls;
 using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Applications.VPad.Utilities;
@@ -180,7 +180,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 
 		private void EvaluateKeySize()
 		{
-			if (!string.IsNullOrEmpty(KeySize) && CryptoManager.IsValidKeySize(KeySize))
+			if (!string.IsNullOrEmpty(KeySize) && CryptoManager.IsValidKeySize(ConvertType(KeySize)))
 			{
 				// A size of 0 or unparsable text skips the space check, so no space error is
 				// queued for it.

@@ -5,7 +5,6 @@ using System.Dynamic;
 using System.Threading;
 using System.Windows;
 
-using MimeTec.Applications.VPad.Classes;
 using MimeTec.Applications.VPad.Controls;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Libraries.CryptoEngine;
@@ -630,7 +629,7 @@ namespace MimeTec.Applications.VPad.ViewModel
             this.SecurePassword = DefaultSecurePassword;
             this.SecureLogin = DefaultSecureLogin;
             this.PasswordPanelOpacity = 0;
-            Classes.Logger.Message(LanguageManager.GetMessage(Messages.LoginReset));
+            Logger.Message(LanguageManager.GetMessage(Messages.LoginReset));
         }
 
         /// <summary>
