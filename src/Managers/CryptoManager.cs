@@ -12,6 +12,7 @@ using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Utilities;
 using MimeTec.Libraries.CryptoEngine.Crypto;
 using MimeTec.Libraries.CryptoEngine.Factory;
+using MimeTec.Libraries.CryptoEngine.Utilities;
 
 namespace MimeTec.Applications.VPad.Managers
 {

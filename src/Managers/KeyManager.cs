@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using MimeTec.Libraries.CryptoEngine.Factory;
+using MimeTec.Libraries.CryptoEngine.Utilities;
 using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Utilities;
 
@@ -380,8 +381,8 @@ namespace MimeTec.Applications.VPad.Managers
                     recoveredKeys = KeyRecovery(StorageManager.ImportDirectory);
                     if (recoveredKeys != null)
                     {
-                        foreach (var recoveredKey in recoveredKeys)
-                            KeyStore.Add(recoveredKey);
+                        // the whole store is read back, so it replaces the list
+                        KeyStore = recoveredKeys;
                     }
                 }
 
@@ -390,8 +391,8 @@ namespace MimeTec.Applications.VPad.Managers
                     recoveredKeys = KeyRecovery(StorageManager.ExportDirectory);
                     if (recoveredKeys != null)
                     {
-                        foreach (var recoveredKey in recoveredKeys)
-                            KeyStore.Add(recoveredKey);
+                        // the whole store is read back, so it replaces the list
+                        KeyStore = recoveredKeys;
                     }
                 }
             }
@@ -508,6 +509,8 @@ namespace MimeTec.Applications.VPad.Managers
                         do
                         {
                             var data = Serializer.DeSerializeObject<KeyData>(fileStream);
+                            if (data == null)
+                                throw new ProfilesNotLoadedException("The Key is corrupt and could not be retrieved.");
                             dataList.Add(data);
                         } while (fileStream.Position < fileStream.Length);
                     }

@@ -13,6 +13,7 @@ using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Managers;
 using MimeTec.Applications.VPad.Utilities;
 using MimeTec.Controls.MultiBrowse;
+using MimeTec.Libraries.CryptoEngine.Utilities;
 using Factory = MimeTec.Libraries.CryptoEngine.Factory;
 
 namespace MimeTec.Applications.VPad.ViewModel

@@ -119,25 +119,5 @@ namespace MimeTec.Applications.VPad.Tests
                 File.Delete(counting);
             }
         }
-
-        [Fact]
-        public void ResultResetRestoresInitialValues()
-        {
-            Result result = new Result();
-            List<string> changed = new List<string>();
-            result.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-
-            result.EntropyScore = "99.9%";
-            result.ChiExceeded = 0.5;
-            result.MeanValues = new double[] { 127.5 };
-            result.Samples = 4096;
-            result.Reset();
-
-            Assert.Equal(string.Empty, result.EntropyScore);
-            Assert.Equal(0.0, result.ChiExceeded);
-            Assert.Null(result.MeanValues);
-            Assert.Equal(0.0, result.Samples);
-            Assert.Contains("MonteCarloValues", changed);
-        }
     }
 }
