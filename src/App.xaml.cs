@@ -82,7 +82,9 @@ namespace MimeTec.Applications.VPad
         {
             if (_storageReady)
             {
-                StorageManager.Save();
+                // settings an erase trigger removed are not written back
+                if (File.Exists(StorageManager.PropertyStorePath))
+                    StorageManager.Save();
                 if (StorageManager.EncryptSettings)
                     CryptoManager.AesEncryptFile(StorageManager.PropertyStorePath);
                 if (StorageManager.EncryptProfiles)

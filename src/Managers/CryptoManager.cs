@@ -405,9 +405,9 @@ namespace MimeTec.Applications.VPad.Managers
         {
             // Initialize new KeyData and transfer key
             string date = DateTime.Now.ToString(CultureInfo.InvariantCulture);
-            // Remaining size, position and id are read from the header of the file being imported.
+            // Size, position and id are read from the header of the file being imported.
             // The stored key keeps its original GUID.
-            ulong size = KeyHeader.GetRemaining(ImportPath); // Get the unused bytes in the key
+            ulong size = KeyHeader.GetSize(ImportPath); // Get the key's total size
             ulong pos = KeyHeader.GetPosition(ImportPath); // Get the bytes already used from the key
             Guid keyId = KeyHeader.GetKeyId(ImportPath); // Get the original key guid
             string name = Path.GetFileNameWithoutExtension(ImportPath);
@@ -991,7 +991,8 @@ namespace MimeTec.Applications.VPad.Managers
                 {
                     RandomData = new byte[buffer];
                     fReader.Seek(head, SeekOrigin.Begin);
-                    fReader.Read(RandomData, 0, (int)buffer);
+                    // only the bytes read are scored, as UnPack gives fewer at the file's end
+                    Array.Resize(ref RandomData, fReader.Read(RandomData, 0, (int)buffer));
                 }
             }
             else

@@ -100,6 +100,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                 new AdvancedViewModel(),
                 new SecurityViewModel(),
                 new WizardViewModel(),
+                new HelpViewModel(),
             };
         }
         #endregion

@@ -374,7 +374,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                     AddError(Columns.OutputPath, LanguageManager.GetMessage(Messages.ErrorDirectoryReadOnly));
                 // drive has room for output
                 else if (!CryptoManager.DriveHasSpace(OutputPath, InputPath))
-                    AddError(Columns.KeyPath, LanguageManager.GetMessage(Messages.ErrorDriveNoSpace));
+                    AddError(Columns.OutputPath, LanguageManager.GetMessage(Messages.ErrorDriveNoSpace));
             }
         }
 

@@ -746,12 +746,12 @@ namespace MimeTec.Applications.VPad.ViewModel
 
 			// Configure the manager
 			StatusMessage(LanguageManager.GetMessage(Managers.Messages.KeyCreating));
-			// The key size is the data file's length in bytes, so a one-time pad can hold no more
-			// than the random data supplied.
+			// The key size is the data file's length in bytes plus the key header, so a one-time
+			// pad can hold no more than the random data supplied.
 			long DataSize = CryptoManager.FileGetSize(OtpDataPath);
 
 			// Create the Key
-			KeyData NewKey = KeyManager.Create(OtpKeyName, (ulong)DataSize);
+			KeyData NewKey = KeyManager.Create(OtpKeyName, (ulong)(DataSize + Factory.KeyHeader.GetHeaderSize));
 
 			// Need Key
 			if (NewKey == null)

@@ -114,7 +114,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                         PasswordStrengthText = "med";
                     else if (_passwordStrength < 80)
                         PasswordStrengthText = "good";
-                    else if (_passwordStrength >= 90)
+                    else if (_passwordStrength >= 80)
                         PasswordStrengthText = "best";
                     RaisePropertyChanged("PasswordStrength");
                 }
