@@ -50,9 +50,11 @@ namespace VPad.Tests
             Assert.NotEqual(body1, body2);
             Assert.NotEqual(File.ReadAllBytes(plain), body1);
 
+            string copy = PathOf("imported.vkey");
+            Assert.True(factory.Import(key, copy));
             foreach (string message in new[] { "1.venc", "2.venc" })
             {
-                Assert.True(factory.Decrypt(PathOf(message), PathOf(message + ".out"), key));
+                Assert.True(factory.Decrypt(PathOf(message), PathOf(message + ".out"), copy));
                 Assert.Equal(File.ReadAllBytes(plain), File.ReadAllBytes(PathOf(message + ".out")));
                 Assert.Equal(".txt", MessageHeader.GetExtension(PathOf(message), KeyHeader.GetMessageHash(key)));
             }
@@ -102,6 +104,7 @@ namespace VPad.Tests
                 Assert.Equal(0UL, KeyHeader.GetSize(path) + KeyHeader.GetPosition(path) + KeyHeader.GetRemaining(path));
             }
             Assert.False(MessageHeader.HasHeader(NewKey("k.vkey", Guid.NewGuid())));
+            Assert.False(new KeyFactory().Import(other, PathOf("copy.vkey")));
         }
 
         [Fact]
