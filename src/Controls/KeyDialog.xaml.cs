@@ -83,22 +83,9 @@ namespace MimeTec.Applications.VPad.Controls
         #endregion
 
         #region Helpers
-        /// <summary>
-        /// Sets the value; when it is unchanged the binding source is updated anyway.
-        /// </summary>
         private void Push(DependencyProperty property, object value)
         {
-            if (Equals(GetValue(property), value))
-            {
-                BindingExpression binding = BindingOperations.GetBindingExpression(this, property);
-
-                if (binding != null)
-                    binding.UpdateSource();
-            }
-            else
-            {
-                SetCurrentValue(property, value);
-            }
+            MultiDialog.Push(this, property, value);
         }
 
         private void Open()

@@ -186,21 +186,27 @@ namespace MimeTec.Applications.VPad.Controls
         #endregion
 
         #region Helpers
-        /// <summary>
-        /// Sets the value; when it is unchanged the binding source is updated anyway.
-        /// </summary>
         private void Push(DependencyProperty property, object value)
         {
-            if (Equals(GetValue(property), value))
+            Push(this, property, value);
+        }
+
+        /// <summary>
+        /// Sets the value; when it is unchanged the binding source is updated anyway, so the view
+        /// model hears of it every time (KeyDialog uses it too).
+        /// </summary>
+        internal static void Push(DependencyObject target, DependencyProperty property, object value)
+        {
+            if (Equals(target.GetValue(property), value))
             {
-                BindingExpression binding = BindingOperations.GetBindingExpression(this, property);
+                BindingExpression binding = BindingOperations.GetBindingExpression(target, property);
 
                 if (binding != null)
                     binding.UpdateSource();
             }
             else
             {
-                SetCurrentValue(property, value);
+                target.SetCurrentValue(property, value);
             }
         }
 
