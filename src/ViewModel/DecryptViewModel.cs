@@ -779,8 +779,8 @@ namespace MimeTec.Applications.VPad.ViewModel
         }
 
         /// <summary>
-        /// Reading any column, Error included, clears every queued message and sets CommandTag to
-        /// Waiting. So only the first column the binding asks for after an error gets its text.
+        /// Reading a column takes its queued message once and sets CommandTag to Waiting; the
+        /// messages of other columns stay queued for them.
         /// </summary>
         private string GetMessage(string ColumnName)
         {
@@ -817,7 +817,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                 CommandTag = CommandTags.Waiting;
             }
             if (Errors.Count > 0)
-                Errors.Clear();
+                Errors.Remove(ColumnName);
 
             return Message;
         }
@@ -922,7 +922,7 @@ namespace MimeTec.Applications.VPad.ViewModel
         {
             // progress completion
             TimeSpan tsComplete = TimeSpan.FromSeconds(Key.KeySize / 8);
-            string completionTime = tsComplete.ToString("mm\\:ss", System.Globalization.CultureInfo.InvariantCulture);
+            string completionTime = (tsComplete.TotalHours >= 1 ? (int)tsComplete.TotalHours + ":" : string.Empty) + tsComplete.ToString("mm\\:ss", System.Globalization.CultureInfo.InvariantCulture);
 
             Progress.ProgressValue = 0;
             Progress.ProgressMaximum = 100;

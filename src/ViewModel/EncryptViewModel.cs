@@ -365,11 +365,10 @@ namespace MimeTec.Applications.VPad.ViewModel
 
         private void EvaluateInputPath()
         {
-            // Only a real, valid path moves on. The IsValidInputPath check in the else-if further
-            // down can never be reached, because this condition already needs it to be true.
+            // Only a real, existing path moves on; a file too small to encrypt is reported below.
             if (String.IsNullOrEmpty(InputPath) == false &&
                 InputPath.Equals(DefaultInputPath) == false &&
-                CryptoManager.IsValidInputPath(InputPath))
+                CryptoManager.FileExists(InputPath))
             {
                 if (CryptoManager.FileCanRead(InputPath) == false)
                 {
@@ -779,7 +778,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 
         private bool EncryptCanFire()
         {
-            return OutputCanFire() && !string.IsNullOrEmpty(KeyName) && !(KeyName.Equals(DefaultKeyName));
+            return OutputCanFire() && SelectKeyCanFire() && !string.IsNullOrEmpty(KeyName) && !(KeyName.Equals(DefaultKeyName));
         }
 
         private RelayCommand _selectKeyCommand;
@@ -900,9 +899,8 @@ namespace MimeTec.Applications.VPad.ViewModel
 
         /// <summary>
         /// Called by WPF for each bound column. The first column that has a message sets the smart
-        /// box style: Success shows for 2 seconds and other messages show for 3. The whole table is
-        /// then cleared, so any other pending messages are dropped and each one shows no more than
-        /// once.
+        /// box style: Success shows for 2 seconds and other messages show for 3. The column's entry
+        /// is then removed, so each message shows no more than once and other columns keep theirs.
         /// </summary>
         private string GetMessage(string ColumnName)
         {
@@ -931,7 +929,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 
             if (Errors.Count > 0)
             {
-                Errors.Clear();
+                Errors.Remove(ColumnName);
             }
 
             return result;
@@ -968,10 +966,9 @@ namespace MimeTec.Applications.VPad.ViewModel
         private void PreloadProgress(KeyData Key)
         {
             // Estimated time is one second per 8 units of KeySize, using integer division. For
-            // example, KeySize 4096 gives 512 s, which is "08:32". The "mm" format wraps at one
-            // hour.
+            // example, KeySize 4096 gives 512 s, which is "08:32"; whole hours are put in front.
             TimeSpan ts = TimeSpan.FromSeconds(Key.KeySize / 8);
-            string seconds = ts.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
+            string seconds = (ts.TotalHours >= 1 ? (int)ts.TotalHours + ":" : string.Empty) + ts.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
 
             Progress.ProgressValue = 0;
             Progress.ProgressMaximum = 100;

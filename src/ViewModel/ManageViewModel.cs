@@ -760,8 +760,8 @@ namespace MimeTec.Applications.VPad.ViewModel
 				KeyManager.Remove(NewKey);
 
 				// Reset all data
-				ResetData(CommandTags.NewKey, false);
-				AddError(Columns.KeyName, LanguageManager.GetMessage(Managers.Messages.KeyCreateFail));
+				ResetData(CommandTags.ExportOtp, false);
+				AddError(Columns.OtpKeyName, LanguageManager.GetMessage(Managers.Messages.KeyCreateFail));
 				StatusMessage(LanguageManager.GetMessage(Managers.Messages.KeyCreateFail));
 				return;
 			}
@@ -1310,8 +1310,8 @@ namespace MimeTec.Applications.VPad.ViewModel
 
 		/// <summary>
 		/// IDataErrorInfo lookup is destructive: the first bound column asked after an AddError
-		/// gets its message, then every pending error is cleared, so each message is shown once and
-		/// then dropped.
+		/// gets its message, then that error is removed, so each message is shown once; the other
+		/// columns keep theirs.
 		/// </summary>
 		public string this[string ColumnName] { get { return GetMessage(ColumnName); } }
 
@@ -1355,11 +1355,9 @@ namespace MimeTec.Applications.VPad.ViewModel
 				CommandTag = CommandTags.Waiting;
 			}
 
-			// Clears even when ColumnName had no entry, so an error queued for one column is lost
-			// if another column is validated first.
 			if (Errors.Count > 0)
 			{
-				Errors.Clear();
+				Errors.Remove(ColumnName);
 			}
 
 			return ReturnMessage;
@@ -1402,10 +1400,10 @@ namespace MimeTec.Applications.VPad.ViewModel
 		private void PreloadProgress(KeyData Key)
 		{
 			// Completion estimate assumes 8 units of KeySize per second, e.g. 4096 gives 512
-			// seconds, shown as "08:32". The mm:ss format drops whole hours, so 28800 (1 hour)
-			// shows as "00:00".
+			// seconds, shown as "08:32"; whole hours are put in front, so 28800 (1 hour) shows as
+			// "1:00:00".
 			TimeSpan TS = TimeSpan.FromSeconds(Key.KeySize / 8);
-			string KeyTime = TS.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
+			string KeyTime = (TS.TotalHours >= 1 ? (int)TS.TotalHours + ":" : string.Empty) + TS.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
 			Progress.ProgressValue = 0;
 			Progress.ProgressMaximum = 100;
 			Progress.ProgressKeyName = LanguageManager.GetMessage(Managers.Messages.ProgressUser) + " " + Key.KeyName;

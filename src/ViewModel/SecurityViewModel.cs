@@ -637,10 +637,12 @@ namespace MimeTec.Applications.VPad.ViewModel
         /// </summary>
         private bool SavePasswordCanFire()
         {
-            // Saving needs a strength of at least 20 (the "low" band or higher) and a visible
-            // panel. Opacity is zero while the new-password box holds its placeholder text, so the
-            // placeholder itself can never be saved.
-            return (this.PasswordStrength >= 20 && this.PasswordPanelOpacity > 0);
+            // Saving needs a strength of at least 20 (the "low" band or higher), a visible panel
+            // and, once a login password is set, the check mark that SecureLogin shows when the
+            // old password verifies. Opacity is zero while the new-password box holds its
+            // placeholder text, so the placeholder itself can never be saved.
+            return (this.PasswordStrength >= 20 && this.PasswordPanelOpacity > 0 &&
+                (this.PasswordCheckVisible == Visibility.Visible || string.IsNullOrEmpty(StorageManager.LoginHash)));
         }
 
         #endregion        
@@ -697,11 +699,11 @@ namespace MimeTec.Applications.VPad.ViewModel
                 CommandTag = CommandTags.Waiting;
             }
 
-            // Every read clears all pending messages, including those for other columns, so each
-            // message is shown at most once, whichever column the binding asks for first.
+            // Each read removes the column's own message, so it is shown at most once and the
+            // messages of other columns wait for their own reads.
             if (Errors.Count > 0)
             {
-                Errors.Clear();
+                Errors.Remove(ColumnName);
             }
 
             return info;

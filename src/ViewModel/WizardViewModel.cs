@@ -232,6 +232,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                     StorageManager.LoginEscape = true;
                     break;
                 case SecurityLevels.Medium:
+                    StorageManager.EnableProbeDetection = false;
                     StorageManager.EraseOnKeyPress = false;
                     StorageManager.EraseOnCommand = false;
                     StorageManager.EraseOnFailedLogin = false;
@@ -246,6 +247,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                     StorageManager.LoginEscape = false;
                     break;
                 case SecurityLevels.Low:
+                    StorageManager.EnableProbeDetection = false;
                     StorageManager.EraseOnKeyPress = false;
                     StorageManager.EraseOnCommand = false;
                     StorageManager.EraseOnFailedLogin = false;
