@@ -202,7 +202,7 @@ namespace MimeTec.Applications.VPad.Managers
                 // Call crypto factory.
                 KeyFactory Factory = new KeyFactory();                
                 // This runs on the calling thread, unlike the other factory calls, and it raises
-                // no progress events here. Any exception it throws becomes a plain false.
+                // no progress events here. Any exception it throws is logged and rolled back.
                 Factory.CreateFromFile(StorageManager.RandomEngine, key.KeyId, RandomPath, keyPath);
 
                 if (StorageManager.UseLocalExport && IsValidExportPath(keyPath))
@@ -212,8 +212,13 @@ namespace MimeTec.Applications.VPad.Managers
 
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                // The record registered above and any partial key files are removed.
+                KeyManager.Remove(key);
+                Delete(imp, false);
+                Delete(keyPath, false);
+                Logger.Message(ex, LanguageManager.GetMessage(Messages.KeyCreateFail));
                 return false;
             }
         }
@@ -805,8 +810,8 @@ namespace MimeTec.Applications.VPad.Managers
         /// <returns>True if input path is valid</returns>
         internal static bool IsValidExportPath(string ExportPath)
         {
-            return !FileUtilities.DirectoryExists(FileUtilities.DirectoryGetPath(ExportPath)) ||
-                !FileUtilities.DirectoryCanCreate(FileUtilities.DirectoryGetPath(ExportPath)) || true;
+            return FileUtilities.DirectoryExists(FileUtilities.DirectoryGetPath(ExportPath)) &&
+                FileUtilities.DirectoryCanCreate(FileUtilities.DirectoryGetPath(ExportPath));
         }
 
         /// <summary>
@@ -841,7 +846,9 @@ namespace MimeTec.Applications.VPad.Managers
         /// <returns>True if the key file is valid for encryption</returns>
         internal static bool IsValidKeySize(string KeyPath)
         {
-            return IsValidKeySize(FileUtilities.FileGetSize(KeyPath));
+            // The file size is in bytes; the range check takes megabytes.
+            return IsValidKeySize((long)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.B,
+                (double)FileUtilities.FileGetSize(KeyPath), Libraries.CryptoEngine.Utilities.StorageBase.MB));
         }
 
         /// <summary>

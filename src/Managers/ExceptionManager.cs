@@ -45,6 +45,7 @@ namespace MimeTec.Applications.VPad.Managers
                 case ExceptionTierEnum.Information:
                 default:
                     //uncategorized
+                    Logger.Message(ex);
                     e.Handled = true;
                     break;
             }

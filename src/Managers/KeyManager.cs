@@ -279,7 +279,7 @@ namespace MimeTec.Applications.VPad.Managers
                 if (GetExportKey(keyId) != null || FilePath.Contains(StorageManager.ExportDirectory))
                     keyData = new KeyData(StorageManager.CreatorID, dateCreated, (ulong)keyPosition, keyId, keyName, keySize, fullDateCreated);
                 else
-                    keyData = new KeyData(keyId, dateCreated, (ulong)keyPosition, keyId, keyName, keySize, dateCreated);
+                    keyData = new KeyData(keyId, dateCreated, (ulong)keyPosition, keyId, keyName, keySize, fullDateCreated);
             }
             return keyData;
         }
@@ -416,8 +416,8 @@ namespace MimeTec.Applications.VPad.Managers
                 {
                     if (KeyStore.Remove(key))
                         Reset();
+                    return true;
                 }
-                return true;
             }
             return false;
         }
@@ -435,8 +435,8 @@ namespace MimeTec.Applications.VPad.Managers
                 {
                     if (KeyStore.Remove(key))
                         Reset();
+                    return true;
                 }
-                return true;
             }
             return false;
         }
