@@ -223,7 +223,8 @@ namespace MimeTec.Applications.VPad.Controls
 				return;
 			Point[] _dataPoints = new Point[Data.Length];
 			double _DataHeightRatio = _cnvChart.ActualHeight / (Ceiling - Floor);
-			double _DataWidthRatio = _cnvChart.ActualWidth / (Data.Length - 1);
+			// A single point has no spacing and stays at X 0.
+			double _DataWidthRatio = Data.Length > 1 ? _cnvChart.ActualWidth / (Data.Length - 1) : 0;
 			for (int i = 0; i < Data.Length; i++)
 			{
 				double _cData = Data[i];
@@ -435,8 +436,8 @@ namespace MimeTec.Applications.VPad.Controls
 					return;
 				if (GridHorizontalFrequency < 1)
 					return;
-				// Cells reuse the grid sizing in both directions. The counter runs on across rows
-				// without resetting, and a cell is filled whenever the counter is even.
+				// Cells reuse the grid sizing in both directions. The counter starts each row at the
+				// row's index, and a cell is filled whenever the counter is even, so rows alternate.
 				int _vertFreq = (int)(_cnvChart.ActualWidth / GridVerticalFrequency);
 				int _HorizontalFreq = (int)(_cnvChart.ActualHeight / GridHorizontalFrequency);
 				double _HozSpace = _cnvChart.ActualHeight / _HorizontalFreq;
@@ -444,6 +445,7 @@ namespace MimeTec.Applications.VPad.Controls
 				int _Stripe = 0;
 				for (int x = 0; x < _HorizontalFreq; x++)
 				{
+					_Stripe = x;
 					for (int i = 0; i < _vertFreq; i++)
 					{
 						_Stripe++;
