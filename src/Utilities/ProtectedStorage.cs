@@ -161,10 +161,11 @@ namespace MimeTec.Applications.VPad.Utilities
                     }
                 }
 
+                // The file has been read, so Lock may write it again even when it held nothing.
+                _StorageLoaded = false;
                 if (_StorageData == null) return false;
                 if (_StorageData.Count == 0) return false;
 
-                _StorageLoaded = false;
                 return true;
             }
             catch

@@ -27,7 +27,7 @@ namespace MimeTec.Applications.VPad.Utilities
             catch
             {
             }
-            return (T)Result;
+            return (Result != null) ? (T)Result : default(T);
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace MimeTec.Applications.VPad.Utilities
             catch
             {
             }
-            return (T)Result;
+            return (Result != null) ? (T)Result : default(T);
         }
 
         /// <summary>
@@ -95,19 +95,22 @@ namespace MimeTec.Applications.VPad.Utilities
         /// </summary>
         /// <param name="FilePath">The file path to save the object to.</param>
         /// <param name="TargetObject">The specified object to save.</param>
-        internal static void SerializeObject(string FilePath, object TargetObject)
+        /// <returns>Returns true if the object was saved.</returns>
+        internal static bool SerializeObject(string FilePath, object TargetObject)
         {
             try
             {
-                using (var ObjectStream = File.Open(FilePath, FileMode.Append))
+                using (var ObjectStream = File.Open(FilePath, FileMode.Create))
                 {
                     BinaryFormatter Formatter = new BinaryFormatter();
                     Formatter.Serialize(ObjectStream, TargetObject);
                 }
+                return true;
             }
             catch
             {
                 //no objects to serialize
+                return false;
             }
         }
 
@@ -127,6 +130,7 @@ namespace MimeTec.Applications.VPad.Utilities
             {
                 //no object to serialize
             }
+            Output.Position = 0;
             return Output;
         }
     }

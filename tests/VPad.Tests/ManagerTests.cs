@@ -127,6 +127,22 @@ namespace VPad.Tests
         }
     }
 
+    public class SerializerTests
+    {
+        [Fact]
+        public void SavingReplacesTheFileAndAStreamIsReadFromItsStart()
+        {
+            string file = Path.GetTempFileName();
+            Assert.True(Serializer.SerializeObject(file, "old"));
+            Assert.True(Serializer.SerializeObject(file, "new"));
+            Assert.Equal("new", Serializer.DeSerializeObject<string>(file));
+            File.Delete(file);
+
+            using (MemoryStream stream = Serializer.SerializeObject(42))
+                Assert.Equal(42, Serializer.DeSerializeObject<int>(stream));
+        }
+    }
+
     public class KeyManagerTests : StorageTest
     {
         [Fact]
