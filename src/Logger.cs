@@ -19,7 +19,7 @@ namespace MimeTec.Applications.VPad
         private static string NEWLINE = Environment.NewLine;
         private static string HEADER_OPEN = "#####################  V-PAD LOG: ";
         private static string HEADER_CLOSE = "  #####################";
-        private static readonly object SpinLock = new object();
+        private static readonly object SyncRoot = new object();
         #endregion
 
         #region Internal Properties
@@ -36,7 +36,7 @@ namespace MimeTec.Applications.VPad
         {
             try
             {
-                lock (SpinLock)
+                lock (SyncRoot)
                 {
                     // The state is saved first because Delete calls Stop, and it is restored only
                     // if the file is recreated.
@@ -88,7 +88,7 @@ namespace MimeTec.Applications.VPad
         {
             try
             {
-                lock (SpinLock)
+                lock (SyncRoot)
                 {
                     Logger.Stop();
                     if (File.Exists(Logger.LogPath))
@@ -104,7 +104,7 @@ namespace MimeTec.Applications.VPad
 
         internal static void Pause()
         {
-            lock (SpinLock)
+            lock (SyncRoot)
             {
                 LogState = LogStates.Paused;
             }
@@ -118,7 +118,7 @@ namespace MimeTec.Applications.VPad
             LogPath = FilePath;
             try
             {
-                lock (SpinLock)
+                lock (SyncRoot)
                 {
                     if (!File.Exists(Logger.LogPath))
                     {
@@ -149,7 +149,7 @@ namespace MimeTec.Applications.VPad
         {
             try
             {
-                lock (SpinLock)
+                lock (SyncRoot)
                 {
                     LogState = LogStates.Stopped;
                 }
@@ -169,7 +169,7 @@ namespace MimeTec.Applications.VPad
             {
                 try
                 {
-                    lock (SpinLock)
+                    lock (SyncRoot)
                     {
                         string[] contents = File.ReadAllLines(Logger.LogPath);
                         List<string> list = new List<string>();
@@ -192,12 +192,11 @@ namespace MimeTec.Applications.VPad
                 {
                     if (Data != null)
                     {
-                        string str;
                         string s = "ENT Results for Profile Name: " + Name + Logger.NEWLINE;
                         // Entropy is in bits per byte, with 8 as the maximum, so 7.2 bits scores
                         // 7.2 / 8 * 100 = 90.
                         s = (s + "Score: " + (Data.Entropy / 8d * 100d).ToString(CultureInfo.InvariantCulture) + " (" + Data.Entropy.ToString(CultureInfo.InvariantCulture) + " bits per character) with " + Data.NumberOfSamples.ToString(CultureInfo.InvariantCulture) + " samples") + Logger.NEWLINE;
-                        s = str = (s + "Chi Square Distribution: " + Data.ChiSquare.ToString(CultureInfo.InvariantCulture) + " randomly exceeded: " + Data.ChiProbability.ToString(CultureInfo.InvariantCulture) + " of the time") + Logger.NEWLINE;
+                        s = (s + "Chi Square Distribution: " + Data.ChiSquare.ToString(CultureInfo.InvariantCulture) + " randomly exceeded: " + Data.ChiProbability.ToString(CultureInfo.InvariantCulture) + " of the time") + Logger.NEWLINE;
                         s = s + "Serial Correlation Coefficient: " + Data.SerialCorrelation.ToString(CultureInfo.InvariantCulture) + Logger.NEWLINE;
                         s = s + "Available Optimum Compression: " + Data.OptimumCompressionReductionPct.ToString(CultureInfo.InvariantCulture) + Logger.NEWLINE;
                         s = s + "Arithmetic Mean Value: " + Data.Mean.ToString(CultureInfo.InvariantCulture) + " (127.5 = Random)" + Logger.NEWLINE;
@@ -223,7 +222,7 @@ namespace MimeTec.Applications.VPad
                         string str = DateTime.Now.ToString("dd/MM/yy HH:mm:ss", CultureInfo.InvariantCulture) + "  Exception Type [" + Error.Message + "]" + Logger.NEWLINE;
                         if ((Error.InnerException != null) && (Error.InnerException.Message != null))
                         {
-                            str = str + string.Format(CultureInfo.InvariantCulture, "Exception Details  :{0}", new object[] { Error.InnerException.Message }) + Logger.NEWLINE;
+                            str = str + string.Format(CultureInfo.InvariantCulture, "Exception Details  :{0}", Error.InnerException.Message) + Logger.NEWLINE;
                         }
                         if (Logger.LogTrace && (Error.StackTrace != null))
                         {
@@ -233,7 +232,7 @@ namespace MimeTec.Applications.VPad
                             }
                             else
                             {
-                                str = str + string.Format(CultureInfo.InvariantCulture, "Exception StackTrace  :{0}", new object[] { Error.StackTrace }) + Logger.NEWLINE;
+                                str = str + string.Format(CultureInfo.InvariantCulture, "Exception StackTrace  :{0}", Error.StackTrace) + Logger.NEWLINE;
                             }
                         }
                         Logger.AppendLog(str);
@@ -357,7 +356,7 @@ namespace MimeTec.Applications.VPad
                 {
                     try
                     {
-                        lock (SpinLock)
+                        lock (SyncRoot)
                         {
                             using (StreamWriter writer = File.AppendText(Logger.LogPath))
                             {

@@ -43,7 +43,7 @@ namespace MimeTec.Applications.VPad.Managers
             // KeySize, in bytes, is converted to megabytes for the range check. Out-of-range sizes are
             // rejected before any progress state or files are touched.
             int size = (int)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.B,
-                (double)KeySize, Libraries.CryptoEngine.Utilities.StorageBase.MB);
+                KeySize, Libraries.CryptoEngine.Utilities.StorageBase.MB);
             // The allowed range is inclusive, 1 to 16384.
             if (size < 1 || size > 16384)
             {
@@ -57,7 +57,6 @@ namespace MimeTec.Applications.VPad.Managers
             Progress.ProgressMaximum = factory.ProgressMaximum;
             StartTime = DateTime.Now;
             factory.ProgressCounter += OnKeyProgress;
-            int head = KeyHeader.GetHeaderSize;
 
             try
             {
@@ -709,14 +708,11 @@ namespace MimeTec.Applications.VPad.Managers
         /// <returns>True if key is valid for import</returns>
         internal static bool IsImportMinimum(string KeyPath)
         {
-            long Length = 0;
-
             if (FileExists(KeyPath))
             {
                 long FileLength = CryptoManager.FileGetSize(KeyPath);
-                Length = FileLength;
                 // A key must be at least 1 MB (1,048,576 bytes) to be importable.
-                if (FileLength > 0 && Length >= (1024L * 1024L))
+                if (FileLength > 0 && FileLength >= (1024L * 1024L))
                 {
                     return true;
                 }
@@ -848,7 +844,7 @@ namespace MimeTec.Applications.VPad.Managers
         {
             // The file size is in bytes; the range check takes megabytes.
             return IsValidKeySize((long)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.B,
-                (double)FileUtilities.FileGetSize(KeyPath), Libraries.CryptoEngine.Utilities.StorageBase.MB));
+                FileUtilities.FileGetSize(KeyPath), Libraries.CryptoEngine.Utilities.StorageBase.MB));
         }
 
         /// <summary>
@@ -963,20 +959,20 @@ namespace MimeTec.Applications.VPad.Managers
             }
 
             // Determine the sample block size (aligned to Ent processing block).
-            ulong buffer = (ulong)SampleSize * (1024L * 1024L);
-            if (buffer > KeyHeader.GetRemaining(KeyPath))
+            ulong sampleLength = (ulong)SampleSize * (1024L * 1024L);
+            if (sampleLength > KeyHeader.GetRemaining(KeyPath))
             {
-                buffer = KeyHeader.GetRemaining(KeyPath);
+                sampleLength = KeyHeader.GetRemaining(KeyPath);
             }
 
-            if (buffer < (1024L * 1024L))
+            if (sampleLength < (1024L * 1024L))
             {
-                buffer = (1024L * 1024L);
+                sampleLength = (1024L * 1024L);
             }
 
             // Align to 4096-byte block boundary and include header length
-            ulong blocks = buffer / 4096;
-            buffer = blocks * 4096 + (ulong)head;
+            ulong blocks = sampleLength / 4096;
+            sampleLength = blocks * 4096 + (ulong)head;
            
             byte[] RandomData = new byte[0];
             Progress.ProgressMaximum = 100;
@@ -985,28 +981,28 @@ namespace MimeTec.Applications.VPad.Managers
             // the factory.
             if (KeyHeader.IsOTP(KeyPath))
             {
-                if (buffer > size)
+                if (sampleLength > size)
                 {
                     // Not enough bytes for the requested sample; use as many as available (aligned to block size).
-                    buffer = (uint)size;
+                    sampleLength = (uint)size;
 
-                    blocks = buffer / 4096;
-                    buffer = blocks * 4096 + (ulong)head;
+                    blocks = sampleLength / 4096;
+                    sampleLength = blocks * 4096 + (ulong)head;
                 }
 
                 using (FileStream fReader = new FileStream(KeyPath, FileMode.Open, FileAccess.Read, FileShare.None))
                 {
-                    RandomData = new byte[buffer];
+                    RandomData = new byte[sampleLength];
                     fReader.Seek(head, SeekOrigin.Begin);
                     // only the bytes read are scored, as UnPack gives fewer at the file's end
-                    Array.Resize(ref RandomData, fReader.Read(RandomData, 0, (int)buffer));
+                    Array.Resize(ref RandomData, fReader.Read(RandomData, 0, (int)sampleLength));
                 }
             }
             else
             {
                 KeyFactory Factory = new KeyFactory();
 
-                RandomData = Factory.UnPack(KeyPath, head, (int)buffer);
+                RandomData = Factory.UnPack(KeyPath, head, (int)sampleLength);
             }
 
             try
@@ -1318,7 +1314,7 @@ namespace MimeTec.Applications.VPad.Managers
         internal static long ConvertToBytes(long MegaBytes)
         {
             return (long)Libraries.CryptoEngine.Utilities.StorageConverter.Convert(Libraries.CryptoEngine.Utilities.Differential.MB,
-                (double)MegaBytes, Libraries.CryptoEngine.Utilities.StorageBase.B);
+                MegaBytes, Libraries.CryptoEngine.Utilities.StorageBase.B);
         }
 
         // Local Methods
@@ -1350,8 +1346,7 @@ namespace MimeTec.Applications.VPad.Managers
                 return "00:00";
             }
 
-            DateTime NowTime = DateTime.Now;
-            TimeSpan Elapsed = NowTime.Subtract(StartTime);
+            TimeSpan Elapsed = DateTime.Now.Subtract(StartTime);
 
             // Remaining time is elapsed × (max − (value + 1)) / (value + 1). For example, with 10
             // s elapsed, value 24 and max 100, that is 10 × 75 / 25 = 30 s, shown as "00:30". The
@@ -1507,9 +1502,9 @@ namespace MimeTec.Applications.VPad.Managers
         /// </summary>
         private static void Crash()
         {
-            int denake = 0;
+            int zero = 0;
             // Dividing by a zero variable throws DivideByZeroException at run time.
-            var crash = 1 / denake; // Intentional crash area.
+            var crash = 1 / zero; // Intentional crash area.
         }
     }
 }

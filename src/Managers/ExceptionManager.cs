@@ -141,8 +141,7 @@ namespace MimeTec.Applications.VPad.Managers
                 Message += NewLine;
                 Message = Message + "Exception Stack Trace" + NewLine;
                 Message = Message + "========================" + NewLine;
-                string StackTrace = error.StackTrace;
-                Message += StackTrace.Replace("\r\n", NewLine + " Trace->");
+                Message += error.StackTrace.Replace("\r\n", NewLine + " Trace->");
             }
             return Message;
         }

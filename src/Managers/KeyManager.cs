@@ -261,7 +261,7 @@ namespace MimeTec.Applications.VPad.Managers
             KeyData keyData = null;
             if (File.Exists(FilePath))
             {
-                var keySize = (ulong)KeyHeader.GetSize(FilePath);
+                var keySize = KeyHeader.GetSize(FilePath);
                 if (keySize == 0)
                     return null;
 
@@ -277,9 +277,9 @@ namespace MimeTec.Applications.VPad.Managers
                 // path contains the export directory as a substring. Otherwise the key's own KeyId
                 // becomes its CreatorID, which marks it as an import.
                 if (GetExportKey(keyId) != null || FilePath.Contains(StorageManager.ExportDirectory))
-                    keyData = new KeyData(StorageManager.CreatorID, dateCreated, (ulong)keyPosition, keyId, keyName, keySize, fullDateCreated);
+                    keyData = new KeyData(StorageManager.CreatorID, dateCreated, keyPosition, keyId, keyName, keySize, fullDateCreated);
                 else
-                    keyData = new KeyData(keyId, dateCreated, (ulong)keyPosition, keyId, keyName, keySize, fullDateCreated);
+                    keyData = new KeyData(keyId, dateCreated, keyPosition, keyId, keyName, keySize, fullDateCreated);
             }
             return keyData;
         }
@@ -530,9 +530,9 @@ namespace MimeTec.Applications.VPad.Managers
         /// then the whole store file is read back and returned. Failures during this are logged and
         /// give null.
         /// </summary>
-        private static ObservableCollection<KeyData> KeyRecovery(string FilePath)
+        private static ObservableCollection<KeyData> KeyRecovery(string DirectoryPath)
         {
-            var files = FileUtilities.DirectoryGetFiles(FilePath);
+            var files = FileUtilities.DirectoryGetFiles(DirectoryPath);
             if (files == null)
                 throw new ProfilesNotLoadedException("The Key is corrupt and could not be retrieved.");
 

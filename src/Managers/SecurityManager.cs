@@ -94,9 +94,9 @@ namespace MimeTec.Applications.VPad.Managers
                     if (Key.KeyRemaining > 0)
                     {
                         // adjust the value to match the key remaining units
-                        double Size = StorageConverter.Convert(Differential.None, (double)Key.KeySize, StorageBase.Default);
+                        double Size = StorageConverter.Convert(Differential.None, Key.KeySize, StorageBase.Default);
 
-                        double Value = StorageConverter.Convert(Differential.None, (double)Key.KeyRemaining, StorageBase.Default);
+                        double Value = StorageConverter.Convert(Differential.None, Key.KeyRemaining, StorageBase.Default);
                         // For example, 25 units remaining of 100 is 25 percent, so the key is
                         // retired when KeyMinimumPercent is above 25.
                         double Percent = (Value / Size) * 100;
@@ -110,7 +110,7 @@ namespace MimeTec.Applications.VPad.Managers
                     if (Key.KeyRemaining > 0)
                     {
                         // adjust the value to match the key remaining units
-                        double Value = StorageConverter.Convert(Differential.None, (double)Key.KeyRemaining, StorageBase.Default);
+                        double Value = StorageConverter.Convert(Differential.None, Key.KeyRemaining, StorageBase.Default);
 
                         if (StorageManager.KeyMinimumSize > Value)
                             Evaluate = true;
@@ -168,7 +168,7 @@ namespace MimeTec.Applications.VPad.Managers
                     // LogMaximumValidSize is given in megabytes and converted to the same base as
                     // the file size, presumably bytes. A maximum of zero disables size-based
                     // clearing.
-                    long Maximum = (long)StorageConverter.Convert(Differential.MegaBytes, (double)StorageManager.LogMaximumValidSize, StorageBase.Default);
+                    long Maximum = (long)StorageConverter.Convert(Differential.MegaBytes, StorageManager.LogMaximumValidSize, StorageBase.Default);
 
                     if (Value > 0 && Maximum > 0 && Value > Maximum)
                         Logger.Clear();
