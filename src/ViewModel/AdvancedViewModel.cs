@@ -75,7 +75,7 @@ namespace MimeTec.Applications.VPad.ViewModel
                     StorageManager.EnforceMinimumSize = value;
                     if (!StorageManager.EnforceMinimumSize || DefaultProfileSize < 1)
                     {
-                        DefaultProfileSize = 4096;
+                        DefaultProfileSize = Globals.DEFAULT_PROFILE_SUGGESTED_MINIMUM;
                     }
                     this.RaisePropertyChanged("EnforceMinimumSize");
                 }

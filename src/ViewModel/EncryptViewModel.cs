@@ -707,27 +707,27 @@ namespace MimeTec.Applications.VPad.ViewModel
             StatusMessage(LanguageManager.GetMessage(Messages.ProgressEncrypting));
             ControlsEnabled = false;
 
-            KeyData KPD = null;
-            string kpath = String.Empty;
+            KeyData keyData = null;
+            string keyPath = String.Empty;
 
             if (UseExternalKey)
             {
-                KPD = KeyManager.GetKeyFromFile(KeyName);
-                kpath = KeyName;
+                keyData = KeyManager.GetKeyFromFile(KeyName);
+                keyPath = KeyName;
             }
             else
             {
-                KPD = KeyManager.GetKey(KeyName);
+                keyData = KeyManager.GetKey(KeyName);
 
-                if (KPD != null)
+                if (keyData != null)
                 {
-                    kpath = KeyManager.GetExportPathFromId(KPD.KeyId);
+                    keyPath = KeyManager.GetExportPathFromId(keyData.KeyId);
                 }
             }
 
             // A stored key is used through its export file, so a key whose export file is missing
             // fails the same way as a key that was not found.
-            if (KPD == null || CryptoManager.FileExists(kpath) == false)
+            if (keyData == null || CryptoManager.FileExists(keyPath) == false)
             {
                 ControlsEnabled = true;
                 AddError(Columns.InputPath, LanguageManager.GetMessage(Messages.EncryptFail));
@@ -737,22 +737,19 @@ namespace MimeTec.Applications.VPad.ViewModel
             }
 
             ControlsEnabled = false;
-            PreloadProgress(KPD);
+            PreloadProgress(keyData);
             Progress.AnimateFlyOut = true;
-            bool result = CryptoManager.Encrypt(kpath, InputPath, OutputPath);
-
-            if (result)
+            if (CryptoManager.Encrypt(keyPath, InputPath, OutputPath))
             {
                 // After a successful encryption with a stored key, its access is recorded and its
                 // position is read back from the key file, so the next use starts past the part
                 // just used.
                 if (UseExternalKey == false)
                 {
-                    KeyManager.Accessed(KPD);
+                    KeyManager.Accessed(keyData);
 
-                    ulong kpos = MimeTec.Libraries.CryptoEngine.Factory.KeyHeader.GetPosition(kpath);
-                    KPD.KeyPosition = kpos;
-                    KeyManager.Update(KPD);
+                    keyData.KeyPosition = MimeTec.Libraries.CryptoEngine.Factory.KeyHeader.GetPosition(keyPath);
+                    KeyManager.Update(keyData);
                     KeyManager.Reset();
                 }
 
@@ -968,12 +965,12 @@ namespace MimeTec.Applications.VPad.ViewModel
             // Estimated time is one second per 8 units of KeySize, using integer division. For
             // example, KeySize 4096 gives 512 s, which is "08:32"; whole hours are put in front.
             TimeSpan ts = TimeSpan.FromSeconds(Key.KeySize / 8);
-            string seconds = (ts.TotalHours >= 1 ? (int)ts.TotalHours + ":" : string.Empty) + ts.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
+            string completionTime = (ts.TotalHours >= 1 ? (int)ts.TotalHours + ":" : string.Empty) + ts.ToString(@"mm\:ss", CultureInfo.InvariantCulture);
 
             Progress.ProgressValue = 0;
             Progress.ProgressMaximum = 100;
             Progress.ProgressKeyName = LanguageManager.GetMessage(Messages.ProgressUser) + " " + Key.KeyName;
-            Progress.ProgressCompletionTime = LanguageManager.GetMessage(Messages.ProgressCompletion) + " " + seconds;
+            Progress.ProgressCompletionTime = LanguageManager.GetMessage(Messages.ProgressCompletion) + " " + completionTime;
             Progress.ProgressBlockCount = "0 " + LanguageManager.GetMessage(Messages.ProgressBlockCount);
             Progress.ProgressHeader = LanguageManager.GetMessage(Messages.ProgressEncrypting);
         }

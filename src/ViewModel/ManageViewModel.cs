@@ -11,6 +11,7 @@ using System.Windows.Input;
 using MimeTec.Applications.VPad.Controls;
 using MimeTec.Applications.VPad.Data;
 using MimeTec.Applications.VPad.Managers;
+using MimeTec.Applications.VPad.State;
 using MimeTec.Applications.VPad.Utilities;
 using MimeTec.Controls.MultiBrowse;
 using MimeTec.Libraries.CryptoEngine.Utilities;
@@ -85,7 +86,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 		private string _otpKeyName = LanguageManager.GetMessage(Managers.Messages.TitleKeyName);
 		private string _keyName = LanguageManager.GetMessage(Managers.Messages.TitleKeyName);
 		private string _keyPath = LanguageManager.GetMessage(Managers.Messages.TitleKeyPath);
-		private string _keySize = 4096.ToString(CultureInfo.InvariantCulture);
+		private string _keySize = Globals.DEFAULT_PROFILE_SUGGESTED_MINIMUM.ToString(CultureInfo.InvariantCulture);
 
 		private SmartBox.ErrorDisplays _smartBoxErrorDisplay = SmartBox.ErrorDisplays.ToolTip;
 		private SmartBox.MessageStyles _smartBoxMessageStyle;
@@ -813,7 +814,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 					Progress.AnimateLayout = true;
 
 					// Start calculating entropy
-					CryptoManager.CalculateEntropy(SelectedPath, StorageManager.CustomSampleSize ? StorageManager.EntropySampleSize : (int)5);
+					CryptoManager.CalculateEntropy(SelectedPath, StorageManager.CustomSampleSize ? StorageManager.EntropySampleSize : 5);
 
 					// Fly the progress bar away
 					Progress.AnimateFlyOff = true;
@@ -959,7 +960,7 @@ namespace MimeTec.Applications.VPad.ViewModel
 					Progress.AnimateLayout = true;
 
 					// Start calculating entropy
-					CryptoManager.CalculateEntropy(SelectedPath, StorageManager.CustomSampleSize ? StorageManager.EntropySampleSize : (int)5);
+					CryptoManager.CalculateEntropy(SelectedPath, StorageManager.CustomSampleSize ? StorageManager.EntropySampleSize : 5);
 
 					// Fly the progress bar away
 					Progress.AnimateFlyOff = true;
@@ -1424,9 +1425,9 @@ namespace MimeTec.Applications.VPad.ViewModel
 			}
 		}
 
-		private string KeyGetPath(string KeyName)
+		private string KeyGetPath(string Name)
 		{
-			KeyData SelectedKey = KeyManager.GetKey(KeyName);
+			KeyData SelectedKey = KeyManager.GetKey(Name);
 
 			if (SelectedKey != null)
 			{

@@ -327,7 +327,7 @@ namespace MimeTec.Applications.VPad.ViewModel
         {
             get
             {
-                return FowardCanFire();
+                return ForwardCanFire();
             }
         }
 
@@ -342,7 +342,7 @@ namespace MimeTec.Applications.VPad.ViewModel
         /// <summary>
         /// Determines if the forward command is allowed to fire.
         /// </summary>
-        bool FowardCanFire()
+        bool ForwardCanFire()
         {
             return !AnimateFeatures;
         }
