@@ -16,15 +16,15 @@ namespace MimeTec.Applications.VPad
             // InitializeComponent must run first, because the named elements exist only after the
             // XAML is loaded.
             InitializeComponent();
-            TextBlock eheadtext = FindElement("HeaderText") as TextBlock;
-            TextBox emsgtext = FindElement("MessageText") as TextBox;
+            TextBlock headerText = FindElement("HeaderText") as TextBlock;
+            TextBox messageText = FindElement("MessageText") as TextBox;
             // If either element is not found, the title and texts are all left unset instead of
             // being set in part.
-            if (eheadtext != null && emsgtext != null)
+            if (headerText != null && messageText != null)
             {
                 Title = Header;
-                eheadtext.Text = Message;
-                emsgtext.Text = Error;
+                headerText.Text = Message;
+                messageText.Text = Error;
             }
         }
 

@@ -15,7 +15,7 @@ namespace MimeTec.Applications.VPad {
     public partial class LoginWindow : Window
     {
         private DispatcherTimer _escapeTimer;
-        private int _escapeInterval;
+        private int _escapeElapsed;
         private SmartBox _smartPassword;
 
         #region Construction
@@ -81,9 +81,9 @@ namespace MimeTec.Applications.VPad {
             // The timer ticks once a second, so this counts elapsed seconds. With LoginEscapeTime
             // 30, shutdown happens on the 31st tick, about 31 seconds after the template is
             // applied.
-            _escapeInterval++;
+            _escapeElapsed++;
             // shutdown the application
-            if (_escapeInterval > StorageManager.LoginEscapeTime)
+            if (_escapeElapsed > StorageManager.LoginEscapeTime)
             {
                 _escapeTimer.Stop();
                 App.Current.Shutdown();

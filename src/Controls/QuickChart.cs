@@ -107,13 +107,13 @@ namespace MimeTec.Applications.VPad.Controls
 		/// </summary>
 		private static void OnGraphDataChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			QuickChart _CustomLineGraph = d as QuickChart;
-			if (_CustomLineGraph._cnvChart == null)
+			QuickChart chart = d as QuickChart;
+			if (chart._cnvChart == null)
 				return;
-			if (((double[])e.NewValue) == null)
+			if (e.NewValue == null)
 				return;
-			double[] _Data = (double[])e.NewValue;
-			_CustomLineGraph.ConvertData(_Data);
+			double[] data = (double[])e.NewValue;
+			chart.ConvertData(data);
 		}
 		public static readonly DependencyProperty GridHorizontalFrequencyProperty = DependencyProperty.Register("GridHorizontalFrequency", typeof(int), typeof(QuickChart), new PropertyMetadata(25));
 		public int GridHorizontalFrequency

@@ -11,8 +11,7 @@ namespace MimeTec.Applications.VPad.Utilities
         internal static Guid GenerateBlankId()
         {
             //initalize our 38 character empty uid
-            Guid blankGuid = new Guid();
-            return blankGuid;
+            return new Guid();
         }
 
         /// <summary>
@@ -20,8 +19,7 @@ namespace MimeTec.Applications.VPad.Utilities
         /// </summary>
         internal static Guid GenerateId()
         {
-            Guid guID = Guid.NewGuid();
-            return guID;
+            return Guid.NewGuid();
         }
     }
 }

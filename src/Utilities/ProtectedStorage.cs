@@ -24,7 +24,7 @@ namespace MimeTec.Applications.VPad.Utilities
         internal ProtectedStorage(String FilePath)
         {
             StoragePath = FilePath;
-            _StorageLoaded = File.Exists(FilePath); // append existing file
+            _StorageLocked = File.Exists(FilePath); // append existing file
             if (!UnLock() && _StorageData == null) _StorageData = new Dictionary<String, Object>();
         }
 
@@ -45,7 +45,7 @@ namespace MimeTec.Applications.VPad.Utilities
         internal String StoragePath { get; private set; }
 
         // local
-        private bool _StorageLoaded;
+        private bool _StorageLocked;
 
         // shared
         private static Dictionary<String, Object> _StorageData;
@@ -80,7 +80,7 @@ namespace MimeTec.Applications.VPad.Utilities
             if (_StorageData[Key] == null) return default(T);
 
             object Result = null;
-            if (_StorageData.ContainsKey(Key)) Result = (Object)_StorageData[Key];
+            if (_StorageData.ContainsKey(Key)) Result = _StorageData[Key];
             if (Result == null) return default(T);
 
             return (T)Result;
@@ -93,7 +93,7 @@ namespace MimeTec.Applications.VPad.Utilities
         internal bool Lock()
         {
             // error check
-            if (_StorageLoaded) return false;
+            if (_StorageLocked) return false;
             else if (_StorageData.Count < 1) return false;
 
             try
@@ -108,8 +108,8 @@ namespace MimeTec.Applications.VPad.Utilities
                     fs.Flush();
                 }
 
-                _StorageLoaded = File.Exists(StoragePath);
-                return _StorageLoaded;
+                _StorageLocked = File.Exists(StoragePath);
+                return _StorageLocked;
             }
             catch
             {
@@ -147,7 +147,7 @@ namespace MimeTec.Applications.VPad.Utilities
         internal bool UnLock()
         {
             // error check
-            if (!_StorageLoaded) return false; // nothing to read
+            if (!_StorageLocked) return false; // nothing to read
             if (!File.Exists(StoragePath)) return false; // cant find file
 
             try
@@ -162,7 +162,7 @@ namespace MimeTec.Applications.VPad.Utilities
                 }
 
                 // The file has been read, so Lock may write it again even when it held nothing.
-                _StorageLoaded = false;
+                _StorageLocked = false;
                 if (_StorageData == null) return false;
                 if (_StorageData.Count == 0) return false;
 

@@ -76,7 +76,7 @@ namespace MimeTec.Applications.VPad.View
             // TextBox reports the name of the nearest enclosing UserControl instead of its own.
             if (e.NewFocus.GetType().Equals(typeof(TextBox)))
             {
-                UserControl owner = FindAnchestor<UserControl>(element);
+                UserControl owner = FindAncestor<UserControl>(element);
                 
                 if (owner != null) 
                 { 
@@ -156,7 +156,7 @@ namespace MimeTec.Applications.VPad.View
         /// The walk includes the start element itself. It returns null when there is no template,
         /// the root is reached, or an exception is thrown.
         /// </summary>
-        private T FindAnchestor<T>(DependencyObject current) where T : DependencyObject
+        private T FindAncestor<T>(DependencyObject current) where T : DependencyObject
         {
             try
             {

@@ -28,7 +28,7 @@ namespace MimeTec.Applications.VPad.View
 		/// <summary>
 		/// Moves keyboard focus to the next focusable element each time this handler runs.
 		/// </summary>
-		private void cw(object sender, RoutedEventArgs e)
+		private void FocusNextElement(object sender, RoutedEventArgs e)
 		{
 			this.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
 		}
