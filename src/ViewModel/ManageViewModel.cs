@@ -1425,9 +1425,9 @@ namespace MimeTec.Applications.VPad.ViewModel
 			}
 		}
 
-		private string KeyGetPath(string Name)
+		private string KeyGetPath(string keyName)
 		{
-			KeyData SelectedKey = KeyManager.GetKey(Name);
+			KeyData SelectedKey = KeyManager.GetKey(keyName);
 
 			if (SelectedKey != null)
 			{
